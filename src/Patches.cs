@@ -18,7 +18,7 @@ internal static class Patches
     public static void ApplyPatches()
     {
         Harmony harmony = new Harmony("aldatro.wobblylobby");
-        harmony.PatchAll(typeof(Patches));
+        harmony.CreateClassProcessor(typeof(Patches)).Patch();
     }
 
     /// <summary>
