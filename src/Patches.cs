@@ -230,8 +230,8 @@ internal static class Patches
             
 
             // remove locallizer
-            GameObject.Destroy(acceptButton.GetComponentInChildren<LocalizeStringEvent>());
-            GameObject.Destroy(acceptButton.GetComponentInChildren<GameObjectLocalizer>());
+            GameObject.DestroyImmediate(acceptButton.GetComponentInChildren<LocalizeStringEvent>());
+            GameObject.DestroyImmediate(acceptButton.GetComponentInChildren<GameObjectLocalizer>());
             acceptButton.GetComponentInChildren<TextMeshProUGUI>().text = "Select Mode";
 
             GameObject startBtn = GameObject.Instantiate(acceptButton.gameObject);

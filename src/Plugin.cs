@@ -30,7 +30,10 @@ public class Plugin : BaseUnityPlugin
 
         // Resolved against the calling assembly, so the resource name must match that assembly's
         // embedded resource.
-        return AssetBundle.LoadFromMemory(ReadFully(Assembly.GetCallingAssembly().GetManifestResourceStream(assetBundleResourceName)));
+        using (Stream stream = Assembly.GetCallingAssembly().GetManifestResourceStream(assetBundleResourceName))
+        {
+            return AssetBundle.LoadFromMemory(ReadFully(stream));
+        }
     }
 
     private static byte[] ReadFully(Stream input)

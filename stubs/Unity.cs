@@ -58,6 +58,8 @@ namespace UnityEngine
             return value is Events.UnityEvent unityEvent ? unityEvent.Copy() : value;
         }
 
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
+
         public static void Destroy(Object obj)
         {
             if (obj is GameObject gameObject)
