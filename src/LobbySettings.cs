@@ -27,7 +27,7 @@ internal static class LobbySettings
     {
         // The token is swapped for the local Steam name on each call, so "%{Player.Name}'s room"
         // becomes that player's name plus "'s room".
-        return lobbyName.Replace("%{Player.Name}", ((SteamP2PNetworkManager)(object)HawkNetworkManager.DefaultInstance).GetMyPlayerName());
+        return lobbyName.Replace("%{Player.Name}", ((SteamP2PNetworkManager)HawkNetworkManager.DefaultInstance).GetMyPlayerName());
     }
     public static string GetLobbyNameTemplate()
     {
