@@ -225,7 +225,7 @@ internal static class Patches
     public static bool UIPlayerBasedOfficalModeArcadeMachineCanvas_Show_Prefix(UIPlayerBasedOfficalModeArcadeMachineCanvas __instance)
     {
         var acceptButton = (UnityEngine.UI.Button)typeof(UIPlayerBasedOfficalModeArcadeMachineCanvas).GetField("acceptButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(__instance);
-        if (  !(acceptButton == null) && acceptButton.gameObject.activeSelf && acceptButton.transform.parent.Find("Lock in Game Mode and Start Button") == null)
+        if (acceptButton != null && acceptButton.gameObject.activeSelf && acceptButton.transform.parent.Find("Lock in Game Mode and Start Button") == null)
         { 
             
 
