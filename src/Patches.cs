@@ -123,8 +123,7 @@ internal static class Patches
         ========================
         */
 
-        System.Type type = __instance.GetType();
-        FieldInfo playerButtonsField = type.GetField("playerButtons", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo playerButtonsField = __instance.GetType().GetField("playerButtons", BindingFlags.Instance | BindingFlags.NonPublic);
         UIMultiplayerMenuPlayerButton[] oldPlayerButtons = (UIMultiplayerMenuPlayerButton[])playerButtonsField.GetValue(__instance);
 
 
